@@ -16,11 +16,12 @@ namespace IxnoLin.Example;
 public static class Program
 {
     /// <summary>The plug-in's commands by English name, found and created as Rhino does.</summary>
-    public static readonly Dictionary<string, Command> Commands = typeof(SelvazaPlugin).Assembly.GetTypes()
+    private static readonly Dictionary<string, Command> Commands = typeof(SelvazaPlugin).Assembly.GetTypes()
         .Where(t => t.IsSubclassOf(typeof(Command)) && !t.IsAbstract)
         .Select(t => (Command)Activator.CreateInstance(t))
         .ToDictionary(c => c.EnglishName, StringComparer.OrdinalIgnoreCase);
 
+    [STAThread]
     public static int Main()
     {
         var plugin = new SelvazaPlugin();
@@ -31,26 +32,17 @@ public static class Program
         }
         RhinoDoc.ActiveDoc = SampleModel.Open();
         Console.WriteLine($"Opened {RhinoDoc.ActiveDoc.Name}. Commands: {string.Join(", ", Commands.Keys)}; a line starting with {{ is posted by the web page.");
-        ReadCommandLine(StartUiThread());
-        return 0;
-    }
 
-    /// <summary>Starts the UI thread's message loop; the control returned runs work on that thread.</summary>
-    public static Control StartUiThread()
-    {
-        Control ui = null!;
-        using var ready = new ManualResetEventSlim();
-        var thread = new Thread(() =>
+        // This thread runs the UI's message loop; standard input is read on another one.
+        var ui = new Control();
+        _ = ui.Handle;
+        new Thread(() =>
         {
-            ui = new Control();
-            _ = ui.Handle;
-            ready.Set();
-            Application.Run();
-        }) { IsBackground = true };
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        ready.Wait();
-        return ui;
+            ReadCommandLine(ui);
+            ui.BeginInvoke(new Action(Application.ExitThread));
+        }) { IsBackground = true }.Start();
+        Application.Run();
+        return 0;
     }
 
     /// <summary>Handles each line of standard input on the UI thread until the input ends.</summary>

@@ -16,13 +16,12 @@ using Xunit;
 
 namespace IxnoLin.Tests;
 
-/// <summary>Plays Rhino's part as the example does: the plug-in loaded once, one UI thread,
+/// <summary>Plays Rhino's part as the example does: the plug-in loaded once, a UI thread of its own,
 /// standard output captured, settings kept in a folder of the tests' own.</summary>
 internal static class Host
 {
     private static readonly StringWriter Output = new();
     private static readonly TextWriter SyncOutput = TextWriter.Synchronized(Output);
-    public static readonly SelvazaPlugin Plugin;
     public static readonly LoadReturnCode LoadResult;
     public static readonly Control Ui;
 
@@ -30,9 +29,18 @@ internal static class Host
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "selvaza-tests-" + Guid.NewGuid()));
         Console.SetOut(SyncOutput);
-        Plugin = new SelvazaPlugin();
-        LoadResult = Plugin.Load(out _);
-        Ui = Program.StartUiThread();
+        LoadResult = new SelvazaPlugin().Load(out _);
+        Control ui = null!;
+        using var ready = new ManualResetEventSlim();
+        new Thread(() =>
+        {
+            ui = new Control();
+            _ = ui.Handle;
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true }.Start();
+        ready.Wait();
+        Ui = ui;
     }
 
     public static string Printed { get { lock (SyncOutput) return Output.ToString(); } }
