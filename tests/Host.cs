@@ -60,7 +60,7 @@ internal static class Host
     public static List<JsonElement> PageMessages(string printed) => printed
         .Split('\n')
         .Where(l => l.StartsWith("page <= "))
-        .Select(l => JsonDocument.Parse(l.Substring(l.IndexOf('(', l.IndexOf("fromRhino(")) + 1).TrimEnd(')', '\r')).RootElement)
+        .Select(l => JsonDocument.Parse(l.Substring(l.IndexOf("fromRhino(") + "fromRhino(".Length).TrimEnd(')', '\r')).RootElement)
         .ToList();
 
     public static void WaitUntil(Func<bool> condition)
