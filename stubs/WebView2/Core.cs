@@ -25,7 +25,9 @@ public sealed class CoreWebView2NavigationCompletedEventArgs : EventArgs
 
 public sealed class CoreWebView2WebMessageReceivedEventArgs : EventArgs
 {
-    internal CoreWebView2WebMessageReceivedEventArgs(string json) => WebMessageAsJson = json;
+    internal CoreWebView2WebMessageReceivedEventArgs(string source, string json) => (Source, WebMessageAsJson) = (source, json);
+    /// <summary>The URI of the page that posted the message.</summary>
+    public string Source { get; }
     public string WebMessageAsJson { get; }
 }
 
@@ -42,6 +44,8 @@ public sealed class CoreWebView2
     }
 
     public CoreWebView2Environment Environment { get; }
+    /// <summary>The URI of the current page: the last one navigated to.</summary>
+    public string Source { get; private set; } = "about:blank";
     /// <summary>The scripts kept for every page; none runs here.</summary>
     public IReadOnlyList<string> DocumentCreatedScripts => _documentCreatedScripts;
 
@@ -56,6 +60,7 @@ public sealed class CoreWebView2
     /// <summary>Succeeds when the GET is answered with a 2xx status.</summary>
     public async void Navigate(string uri)
     {
+        Source = uri;
         bool isSuccess;
         try
         {
@@ -69,7 +74,7 @@ public sealed class CoreWebView2
         _control.OnNavigationCompleted(new CoreWebView2NavigationCompletedEventArgs(isSuccess));
     }
 
-    /// <summary>Page side: what the page's window.chrome.webview.postMessage does.</summary>
+    /// <summary>Page side: what the current page's window.chrome.webview.postMessage does.</summary>
     public void PostMessageFromPage(string json) =>
-        WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs(json));
+        WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs(Source, json));
 }
