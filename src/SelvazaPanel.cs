@@ -26,7 +26,7 @@ public sealed class SelvazaPanel : UserControl
     private readonly System.Windows.Forms.Panel _splash;
     private bool _ready;
     private bool _initStarted;
-    private string? _clientUrl;
+    private Uri? _clientUri;
 
     public SelvazaPanel()
     {
@@ -97,7 +97,7 @@ public sealed class SelvazaPanel : UserControl
             _ready = true;
 
             var url = SelvazaPlugin.Instance?.WebClientUrl ?? "https://app.buildsync.example";
-            _clientUrl = url;
+            Uri.TryCreate(url, UriKind.Absolute, out _clientUri);
             wv.Navigate(url);
         }
         catch (Exception ex)
@@ -118,8 +118,8 @@ public sealed class SelvazaPanel : UserControl
         {
             // Only pages from the web client's own origin drive the bridge; a message from a page the
             // browser has navigated on to elsewhere is ignored.
-            if (!Uri.TryCreate(e.Source, UriKind.Absolute, out var source) || !Uri.TryCreate(_clientUrl, UriKind.Absolute, out var client)
-                || Uri.Compare(source, client, UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) != 0) return;
+            if (_clientUri is null || !Uri.TryCreate(e.Source, UriKind.Absolute, out var source)
+                || Uri.Compare(source, _clientUri, UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) != 0) return;
             // Only JSON messages are read; a message without a "type" property is ignored.
             using var doc = JsonDocument.Parse(e.WebMessageAsJson);
             var root = doc.RootElement;

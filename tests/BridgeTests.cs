@@ -3,7 +3,6 @@ using System.Text.Json;
 using IxnoLin.Example;
 using Microsoft.Web.WebView2.WinForms;
 using Rhino;
-using Rhino.UI;
 using Xunit;
 
 namespace IxnoLin.Tests;
@@ -77,7 +76,7 @@ public class BridgeTests
         }, Payloads(Host.Printed.Substring(start)));
 
         // Once the browser has gone on to a page of another origin, that page can't have the model sent.
-        var browser = Host.OnUi(() => Panels.GetPanel(typeof(SelvazaPanel).GUID)!.Controls.OfType<WebView2>().Single().CoreWebView2);
+        var browser = Host.Panel()!.Controls.OfType<WebView2>().Single().CoreWebView2;
         var clientPage = browser.Source;
         browser.Navigate("http://localhost:1/");
         Assert.Empty(Host.Type($"{{\"type\":\"UPLOAD_BUILDING_VARIANT\",\"payload\":{{\"id\":\"bv-1\",\"putUrl\":\"{server.Url}other\"}}}}"));

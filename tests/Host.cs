@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using IxnoLin.Example;
 using Rhino.PlugIns;
+using Rhino.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -55,6 +56,8 @@ internal static class Host
     }
 
     public static T OnUi<T>(Func<T> work) => (T)Ui.Invoke(work);
+
+    public static SelvazaPanel? Panel() => OnUi(() => Panels.GetPanel(typeof(SelvazaPanel).GUID) as SelvazaPanel);
 
     /// <summary>The JSON payloads that the page received, in order.</summary>
     public static List<JsonElement> PageMessages(string printed) => printed

@@ -8,21 +8,18 @@ using Microsoft.Web.WebView2.WinForms;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.PlugIns;
-using Rhino.UI;
 using Xunit;
 
 namespace IxnoLin.Tests;
 
 public class PluginTests
 {
-    private static SelvazaPanel? Panel() => Host.OnUi(() => Panels.GetPanel(typeof(SelvazaPanel).GUID) as SelvazaPanel);
-
     [Fact]
     public void LoadRegistersThePanelWithItsIcon()
     {
         Assert.Equal(LoadReturnCode.Success, Host.LoadResult);
         Host.Type("Selvaza");
-        var window = Host.OnUi(() => Panel()!.FindForm());
+        var window = Host.OnUi(() => Host.Panel()!.FindForm());
         Assert.Equal("Selvaza", window.Text);
         Assert.Equal(16, window.Icon.Width);
     }
@@ -31,9 +28,9 @@ public class PluginTests
     public void SelvazaAgainBringsTheSamePanelForward()
     {
         Host.Type("Selvaza");
-        var first = Panel();
+        var first = Host.Panel();
         Host.Type("Selvaza");
-        Assert.Same(first, Panel());
+        Assert.Same(first, Host.Panel());
         Assert.Equal(1, Host.OnUi(() => Application.OpenForms.Cast<Form>().Count(f => f.Text == "Selvaza")));
     }
 
@@ -72,9 +69,9 @@ public class PluginTests
         using var answer = new ManualResetEventSlim();
         using var server = new TestServer(() => { answer.Wait(10000); return (status, "<html></html>"); });
         SelvazaPlugin.Instance!.WebClientUrl = server.Url;
-        Host.OnUi(() => { Panel()?.FindForm().Close(); return 0; });
+        Host.OnUi(() => { Host.Panel()?.FindForm().Close(); return 0; });
         Host.Type("Selvaza");
-        var panel = Panel()!;
+        var panel = Host.Panel()!;
         var webView = panel.Controls.OfType<WebView2>().Single();
         var splash = panel.Controls.OfType<System.Windows.Forms.Panel>().Single();
         using var navigated = new ManualResetEventSlim();
