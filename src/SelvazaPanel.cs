@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
+using IxnoLin.Bridge;
 using IxnoLin.Geometry;
 using IxnoLin.Upload;
 using Rhino;
@@ -131,9 +132,9 @@ public sealed class SelvazaPanel : UserControl
 
             switch (type)
             {
-                case "LOADED":
+                case CadProtocol.Js2Cad.Loaded:
                     // The frontend asks Rhino to prime the UI — re-send state.
-                    SendToJs("UPDATE_PARTIAL_STATE", new
+                    SendToJs(CadProtocol.Cad2Js.UpdatePartialState, new
                     {
                         isSyncing = 0,
                         syncStateRevision = 1,
@@ -142,12 +143,12 @@ public sealed class SelvazaPanel : UserControl
                     });
                     PushSelectionState();
                     break;
-                case "UPLOAD_BUILDING_VARIANT":   HandleUpload(payload); break;
-                case "LINK_BUILDING_VARIANT":     HandleLink(payload); break;
-                case "UNLINK_BUILDING_VARIANT":   HandleUnlink();     break;
-                case "CREATE_QUANTITY_UNIT_MATERIAL":
+                case CadProtocol.Js2Cad.UploadBuildingVariant:   HandleUpload(payload); break;
+                case CadProtocol.Js2Cad.LinkBuildingVariant:     HandleLink(payload); break;
+                case CadProtocol.Js2Cad.UnlinkBuildingVariant:   HandleUnlink();     break;
+                case CadProtocol.Js2Cad.CreateQuantityUnitMaterial:
                     break;
-                case "SYNC_ALL_QUANTITY_DERIVATIVE_SYSTEMS":
+                case CadProtocol.Js2Cad.SyncAllQuantityDerivativeSystems:
                     break;
             }
         }
@@ -192,7 +193,7 @@ public sealed class SelvazaPanel : UserControl
         var linked = !string.IsNullOrWhiteSpace(currentId);
         var name = string.IsNullOrWhiteSpace(doc.Name) ? "Untitled" : doc.Name;
 
-        SendToJs("UPDATE_PARTIAL_STATE", new
+        SendToJs(CadProtocol.Cad2Js.UpdatePartialState, new
         {
             selectedContext = new
             {
@@ -228,7 +229,7 @@ public sealed class SelvazaPanel : UserControl
             // Busy is cleared on both paths so the web app never stays in the syncing state.
             SetBusy(false);
             Notify($"Synced {result.ElementCount} element(s) to Selvaza.", false);
-            SendToJs("REFRESH", new { revision = 1 });
+            SendToJs(CadProtocol.Cad2Js.Refresh, new { revision = 1 });
         }
         catch (Exception ex)
         {
@@ -240,10 +241,10 @@ public sealed class SelvazaPanel : UserControl
 
     // ---------------------------------------------------------------- bridge out
     private void SetBusy(bool busy) =>
-        SendToJs("UPDATE_PARTIAL_STATE", new { isSyncing = busy });
+        SendToJs(CadProtocol.Cad2Js.UpdatePartialState, new { isSyncing = busy });
 
     private void Notify(string message, bool isError) =>
-        SendToJs("UPDATE_PARTIAL_STATE", new { toast = new { message, type = isError ? "error" : "success" } });
+        SendToJs(CadProtocol.Cad2Js.UpdatePartialState, new { toast = new { message, type = isError ? "error" : "success" } });
 
     /// <summary>Send {type,payload} to the web app's window.fromRhino, marshalling to the UI thread.</summary>
     private void SendToJs(string type, object payload)

@@ -1,3 +1,4 @@
+using IxnoLin.Geometry;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
@@ -50,11 +51,11 @@ public sealed class SelvazaTagCommand : Command
             if (string.IsNullOrEmpty(name))
             {
                 // Clearing an object with no tag still counts as a successful modification.
-                attributes.DeleteUserString("SelvazaMaterial");
+                attributes.DeleteUserString(ModelExtractor.UserTextKey);
             }
             else
             {
-                attributes.SetUserString("SelvazaMaterial", name);
+                attributes.SetUserString(ModelExtractor.UserTextKey, name);
             }
 
             // Count reflects only objects Rhino actually modified, not the number selected.
