@@ -198,7 +198,7 @@ public sealed class SelvazaPanel : UserControl
             selectedContext = new
             {
                 name,
-                id = linked ? currentId : (string?)null
+                id = linked ? currentId : null
             },
             selectedBuildingVariantIds = linked ? new[] { currentId } : Array.Empty<string>()
         });

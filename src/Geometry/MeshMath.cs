@@ -188,7 +188,7 @@ public static class MeshMath
                     : (depth, width, -ez, ex);
             }
         }
-        return double.IsPositiveInfinity(bestArea) ? best : best;
+        return best;
     }
 
     /// <summary>Largest projected area of the mesh, seen along the bounding
@@ -242,7 +242,6 @@ public static class MeshMath
         // A closed shell is seen from both sides in each projection, so it is halved; a 10 x 4 m
         // box shows 80 m² from above and reports 40 m².
         double candidate = Math.Max(axu, Math.Max(axv, axw)) / (closed ? 2.0 : 1.0);
-        double result = candidate;
-        return Math.Min(bid, result);
+        return Math.Min(bid, candidate);
     }
 }

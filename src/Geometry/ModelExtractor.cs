@@ -179,7 +179,7 @@ public static class ModelExtractor
             case Extrusion extrusion:
                 // Extrusion derives from Surface, not Brep, so convert it to a
                 // brep before meshing.
-                var extBrep = ((Surface)extrusion).ToBrep();
+                var extBrep = extrusion.ToBrep();
                 if (extBrep == null) return Array.Empty<Mesh>();
                 var extMeshes = Mesh.CreateFromBrep(extBrep, MeshingParameters.QualityRenderMesh);
                 return extMeshes ?? Array.Empty<Mesh>();
@@ -197,7 +197,7 @@ public static class ModelExtractor
     private static bool IsSolid(GeometryBase geo) => geo switch
     {
         Brep brep => brep.IsSolid,
-        Extrusion ext => ((Surface)ext).IsSolid,
+        Extrusion ext => ext.IsSolid,
         Mesh mesh => mesh.IsClosed,
         SubD subD => subD.IsSolid,
         _ => false
@@ -231,10 +231,10 @@ public static class ModelExtractor
     }
 
     /// <summary>Tags from the layer path, the object name and the grouping name.</summary>
-    private static System.Collections.Generic.List<string> BuildTags(RhinoDoc doc, RhinoObject obj, string name)
+    private static List<string> BuildTags(RhinoDoc doc, RhinoObject obj, string name)
     {
         var layer = doc.Layers[obj.Attributes.LayerIndex];
-        var tags = new System.Collections.Generic.List<string>();
+        var tags = new List<string>();
         if (layer != null && !string.IsNullOrWhiteSpace(layer.FullPath))
             tags.Add(layer.FullPath);
         if (!string.IsNullOrWhiteSpace(obj.Attributes.Name))
