@@ -210,9 +210,9 @@ public sealed class SelvazaPanel : UserControl
     /// </summary>
     private async void HandleUpload(JsonElement payload)
     {
-        string id = payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty("id", out var id_) ? (id_.GetString() ?? "") : "";
-        string putUrl = payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty("putUrl", out var p1) ? (p1.GetString() ?? "") : "";
-        string token = payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty("token", out var p2) ? (p2.GetString() ?? "") : "";
+        string id = payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty("id", out var idProperty) ? (idProperty.GetString() ?? "") : "";
+        string putUrl = payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty("putUrl", out var putUrlProperty) ? (putUrlProperty.GetString() ?? "") : "";
+        string token = payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty("token", out var tokenProperty) ? (tokenProperty.GetString() ?? "") : "";
 
         var doc = RhinoDoc.ActiveDoc;
         if (doc is null) { Notify("No active Rhino document to sync.", true); return; }

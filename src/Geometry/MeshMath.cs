@@ -88,11 +88,11 @@ public static class MeshMath
         var edges = new Dictionary<long, int>();
         for (int i = 0; i + 2 < tris.Count; i += 3)
         {
-            int ia = IdOf(verts[tris[i]]), ib = IdOf(verts[tris[i + 1]]), c = IdOf(verts[tris[i + 2]]);
+            int ia = IdOf(verts[tris[i]]), ib = IdOf(verts[tris[i + 1]]), ic = IdOf(verts[tris[i + 2]]);
             for (int e = 0; e < 3; e++)
             {
-                int p = e == 0 ? ia : e == 1 ? ib : c;
-                int q = e == 0 ? ib : e == 1 ? c : ia;
+                int p = e == 0 ? ia : e == 1 ? ib : ic;
+                int q = e == 0 ? ib : e == 1 ? ic : ia;
                 // Ordering the pair makes A-B and B-A the same edge whatever the winding.
                 long key = p < q ? p * maxId + q : q * maxId + p;
                 edges[key] = edges.TryGetValue(key, out int n) ? n + 1 : 1;
@@ -216,7 +216,7 @@ public static class MeshMath
         double[] dims = { rect.Width, rect.Depth, yMax - yMin };
         Array.Sort(dims);
         Array.Reverse(dims);
-        double bid = dims[0] * dims[1];   // product of the two largest extents
+        double cap = dims[0] * dims[1];   // product of the two largest extents
         double sx = rect.UnitX, sz = rect.UnitZ; // bounding-rect unit axis
         double axu = 0, axv = 0, axw = 0;
         double total = 0;
@@ -227,21 +227,21 @@ public static class MeshMath
             double cax = c.X - a.X, cay = c.Y - a.Y, caz = c.Z - a.Z;
             // Components of twice the triangle's normal; half their length is the triangle area.
             double cx = bay * caz - baz * cay;
-            double cyz = baz * cax - bax * caz;   // y normal == Sketchup z normal component
-            double cxy = bax * cay - bay * cax;   // z normal == Sketchup y normal component
-            double area = Math.Sqrt(cx * cx + cyz * cyz + cxy * cxy) / 2.0;
+            double cy = baz * cax - bax * caz;   // y normal == Sketchup z normal component
+            double cz = bax * cay - bay * cax;   // z normal == Sketchup y normal component
+            double area = Math.Sqrt(cx * cx + cy * cy + cz * cz) / 2.0;
             total += area;
             // The normal projected onto the rect axis gives the area seen along that axis;
             // absolute values keep front and back faces from cancelling.
-            axu += Math.Abs(cx * sx + cxy * sz) / 2.0;      // seen along the rect's long axis
-            axv += Math.Abs(-cx * sz + cxy * sx) / 2.0;     // seen along the rect's short axis
-            axw += Math.Abs(cyz) / 2.0;                     // seen from above
+            axu += Math.Abs(cx * sx + cz * sz) / 2.0;      // seen along the rect's long axis
+            axv += Math.Abs(-cx * sz + cz * sx) / 2.0;     // seen along the rect's short axis
+            axw += Math.Abs(cy) / 2.0;                     // seen from above
         }
         if (total <= 0) return 0;
         bool closed = IsClosedMesh(verts, tris);
         // A closed shell is seen from both sides in each projection, so it is halved; a 10 x 4 m
         // box shows 80 m² from above and reports 40 m².
         double candidate = Math.Max(axu, Math.Max(axv, axw)) / (closed ? 2.0 : 1.0);
-        return Math.Min(bid, candidate);
+        return Math.Min(cap, candidate);
     }
 }
