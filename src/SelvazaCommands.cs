@@ -1,16 +1,6 @@
-using System;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.WinForms;
-using IxnoLin.Geometry;
-using IxnoLin.Upload;
 using Rhino;
 using Rhino.Commands;
-using Rhino.DocObjects;
 using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
 using Rhino.UI;
 
 namespace IxnoLin;

@@ -1,6 +1,5 @@
 using System;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
@@ -9,12 +8,6 @@ using IxnoLin.Bridge;
 using IxnoLin.Geometry;
 using IxnoLin.Upload;
 using Rhino;
-using Rhino.Commands;
-using Rhino.DocObjects;
-using Rhino.Input;
-using Rhino.Input.Custom;
-using Rhino.PlugIns;
-using Rhino.UI;
 
 namespace IxnoLin;
 
