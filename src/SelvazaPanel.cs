@@ -17,7 +17,7 @@ public sealed class SelvazaPanel : UserControl
 {
     public const string PanelId = "B7E6C2A1-3F4D-4E8A-9C1B-2D5E6F7A8B90";
     private readonly WebView2 _webView;
-    private readonly System.Windows.Forms.Panel _splash;
+    private readonly Panel _splash;
     private bool _ready;
     private bool _initStarted;
     private Uri? _clientUri;
@@ -34,7 +34,7 @@ public sealed class SelvazaPanel : UserControl
             // splash image intact.
             var scaled = new System.Drawing.Bitmap(logo, new System.Drawing.Size(160, 160));
 
-            _splash = new System.Windows.Forms.Panel
+            _splash = new Panel
             {
                 Dock = DockStyle.Fill,
                 BackColor = System.Drawing.Color.White,
@@ -97,11 +97,11 @@ public sealed class SelvazaPanel : UserControl
         catch (Exception ex)
         {
             RhinoApp.WriteLine("Selvaza: WebView2 init failed - " + ex.Message);
-            System.Windows.Forms.MessageBox.Show(
+            MessageBox.Show(
                 "Selvaza couldn't start the embedded browser:\n\n" + ex.Message +
                 "\n\nEnsure the Microsoft Edge WebView2 Runtime is installed.",
-                "CyteLix", System.Windows.Forms.MessageBoxButtons.OK,
-                System.Windows.Forms.MessageBoxIcon.Error);
+                "CyteLix", MessageBoxButtons.OK,
+                MessageBoxIcon.Error);
         }
     }
 
